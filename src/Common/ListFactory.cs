@@ -864,7 +864,7 @@ namespace ElneFen
 				string AggFunct=string.Empty;
 				switch(Rules)
 				{
-					case eRemoveDuplicatesRules.MIN:
+					case eRemoveDuplicatesRules.KeepFirstItem:
 						AggFunct="Min";
 						break;
 					default:
@@ -2383,7 +2383,7 @@ namespace ElneFen
 			{
 				_nStateCode=StateCode;
 				_nType=Type;		
-				_strName=Translations.t(string.Format(ListFactory.TRANSLATION_KEY_FORMAT, _nStateCode));
+				_strName=Name;
 			}
 			
 			/// <summary>
@@ -2398,7 +2398,7 @@ namespace ElneFen
 			{
 				_nStateCode=StateCode;
 				_nType=Type;				
-				_strName=Translations.t(string.Format(ListFactory.TRANSLATION_KEY_FORMAT, _nStateCode));
+				_strName=Name;
 				_ReportCount=ReportCount;
 				_MyQuery=ListQuery;
 			}

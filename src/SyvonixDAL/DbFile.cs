@@ -67,7 +67,7 @@ namespace ElneFen.SyvonixDAL
 				object[] oParams = new object[2] { "Provider=Microsoft.Jet.OLEDB.4.0;" + "Data Source=" + SourceFile + ";" + "Jet OLEDB:Engine Type=5",
 													 "Provider=Microsoft.Jet.OLEDB.4.0;" + "Data Source=" + strTemp + ";" + "Jet OLEDB:Engine Type=5"};
 
-				Type tJetEngine = Type.GetTypeFromProgID("JRO.JetEngine");
+				Type tJetEngine = typeof(JRO.JetEngine);
 
 				// Create instance of the JetEngine
 				Object oCompactRepair = Activator.CreateInstance(tJetEngine);

@@ -65,6 +65,10 @@ namespace ElneFen.SyvonixDAL
         string GetDropQuery();
     }
 
+    public interface IDbFieldCollection : IXmlSerializable, IHashListGeneric<IDbField>, ICloneable<IDbFieldCollection>
+    {
+    }
+
     /// <summary>
     /// convenient way to create all the database objects
     /// </summary>
@@ -270,6 +274,7 @@ namespace ElneFen.SyvonixDAL
                 for (int i = 0; i < Node.ChildNodes.Count; i++)
                 {
                     Field = Node.ChildNodes[i];
+                    if (Field.Name == DbFieldCollection.XML_ROOT) _Fields = new DbFieldCollection(Field);
                     if (Field.Name != DbField.XML_ROOT) continue;
                     _Fields.Add(new DbField(Field));
                 }

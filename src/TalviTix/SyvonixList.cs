@@ -108,6 +108,10 @@ namespace ElneFen
         void Add(int StateCode, eStateType Type, string Name);
     }
 
+    public interface ICallSubStates : IBasicList<ICallSubStateItem>
+    {
+    }
+
     public interface ICallStateItem
     {
         int StateCode { get; }

@@ -107,7 +107,7 @@ namespace ElneFen
 		}
 		public T this[string Key]
 		{
-			get { return this[GetIndexByKey(Key)]; }
+			get { int nIndex = GetIndexByKey(Key); return (nIndex == -1) ? default(T) : this[nIndex]; }
 			set { this[GetIndexByKey(Key)] = value; }
 		}
 

@@ -1,0 +1,47 @@
+using System.IO;
+using Xunit;
+
+namespace ElneFen.Tests
+{
+	public class ZipperTests
+	{
+		[Fact]
+		public void ZipsFilesAndUnzipsThemToTheSameBytes()
+		{
+			string Folder = Files.NewFolder();
+			File.WriteAllText(Folder + "a.txt", "first file");
+			File.WriteAllBytes(Folder + "b.bin", new byte[] { 0, 1, 2, 255 });
+
+			Assert.True(new Zipper(Folder + "both.zip", new string[] { Folder + "a.txt", Folder + "b.bin" }).Zip());
+			Assert.True(new Zipper(Folder + "both.zip").UnZip(Folder + "out/"));
+
+			Assert.Equal("first file", File.ReadAllText(Folder + "out/a.txt"));
+			Assert.Equal(new byte[] { 0, 1, 2, 255 }, File.ReadAllBytes(Folder + "out/b.bin"));
+		}
+
+		[Fact]
+		public void ZipsADirectoryWithItsSubfolders()
+		{
+			string Folder = Files.NewFolder();
+			Directory.CreateDirectory(Folder + "data/sub");
+			File.WriteAllText(Folder + "data/top.txt", "top");
+			File.WriteAllText(Folder + "data/sub/low.txt", "low");
+
+			Zipper z = new Zipper(Folder + "data.zip");
+			Assert.True(z.ZipDirectory(Folder + "data"));
+			Assert.True(z.UnZip(Folder + "out/"));
+
+			// entry names are made for Windows' separator: here they keep the whole path
+			Assert.Equal("top", File.ReadAllText(Directory.GetFiles(Folder + "out/", "top.txt", SearchOption.AllDirectories)[0]));
+			Assert.Equal("low", File.ReadAllText(Directory.GetFiles(Folder + "out/", "low.txt", SearchOption.AllDirectories)[0]));
+		}
+
+		[Fact]
+		public void UnzipOfAMissingFileFails()
+		{
+			Zipper z = new Zipper(Files.NewFolder() + "missing.zip");
+			Assert.False(z.UnZip(Files.NewFolder()));
+			Assert.Contains("cannot be found", z.LastException.Message);
+		}
+	}
+}
