@@ -50,5 +50,14 @@ namespace ElneFen.Tests
 		{
 			return string.Format(ElneFen.SyvonixDAL.Query.ACCESS_CNX, FileName);
 		}
+
+		/// <summary>
+		/// A new empty Access database, and the query to it
+		/// </summary>
+		public static ElneFen.SyvonixDAL.Query NewDatabase(string FileName)
+		{
+			ElneFen.SyvonixDAL.QueryFactory.CreateDatabase(FileName);
+			return ElneFen.SyvonixDAL.QueryFactory.GetQuery(Cs(FileName));
+		}
 	}
 }

@@ -51,12 +51,14 @@ namespace ElneFen.Tests
 			Files.WriteBeside("ListerCallStates.xml", States + "</CallStates>");
 
 			string[] Loaded = LoadStatesInNewDomain();
+			XmlDocument Saved = new XmlDocument();
+			Saved.LoadXml(File.ReadAllText(Files.Beside("ListerCallStates.xml")));
+			// the other users of GetStates get the defaults
+			Files.DeleteBeside("ListerCallStates.xml");
 
 			Assert.Equal(29, Loaded.Length);
 			Assert.Equal("0:21:State 21", Loaded[21]);
 			Assert.Equal("0:28:Call Rejected", Loaded[28]);
-			XmlDocument Saved = new XmlDocument();
-			Saved.LoadXml(File.ReadAllText(Files.Beside("ListerCallStates.xml")));
 			Assert.Equal("522", Saved.DocumentElement.GetAttribute("Version"));
 			Assert.Equal(29, Saved.DocumentElement.ChildNodes.Count);
 		}
