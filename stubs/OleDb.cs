@@ -116,7 +116,7 @@ namespace System.Data.OleDb
 			if (schema == OleDbSchemaGuid.Tables)
 			{
 				Output.Columns.Add("TABLE_NAME", typeof(string));
-				foreach (DataRow Row in Select("SELECT name FROM sqlite_master WHERE type='table' AND name NOT LIKE 'sqlite%'").Rows)
+				foreach (DataRow Row in Select("SELECT name FROM sqlite_master WHERE type='table' AND name NOT LIKE 'sqlite!_%' ESCAPE '!'").Rows)
 					Output.Rows.Add(Row[0]);
 				return Output;
 			}
