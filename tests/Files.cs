@@ -23,27 +23,21 @@ namespace ElneFen.Tests
 		}
 
 		/// <summary>
-		/// A file beside the library, where it looks for it (a name meant for Windows)
+		/// A file beside the library, where it looks for it
 		/// </summary>
 		public static string Beside(string Name)
 		{
-			return AppDomain.CurrentDomain.BaseDirectory + "\\" + Name;
+			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Name);
 		}
 
-		/// <summary>
-		/// Writes a file beside the library. File.Exists looks for the name with its backslash, while
-		/// XmlDocument.Load reads the same text as a URI, where the backslash is a separator: both are written.
-		/// </summary>
 		public static void WriteBeside(string Name, string Text)
 		{
 			File.WriteAllText(Beside(Name), Text);
-			File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Name), Text);
 		}
 
 		public static void DeleteBeside(string Name)
 		{
 			File.Delete(Beside(Name));
-			File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Name));
 		}
 
 		public static string Cs(string FileName)

@@ -31,9 +31,8 @@ namespace ElneFen.Tests
 			Assert.True(z.ZipDirectory(Folder + "data"));
 			Assert.True(z.UnZip(Folder + "out/"));
 
-			// entry names are made for Windows' separator: here they keep the whole path
-			Assert.Equal("top", File.ReadAllText(Directory.GetFiles(Folder + "out/", "top.txt", SearchOption.AllDirectories)[0]));
-			Assert.Equal("low", File.ReadAllText(Directory.GetFiles(Folder + "out/", "low.txt", SearchOption.AllDirectories)[0]));
+			Assert.Equal("top", File.ReadAllText(Folder + "out/data/top.txt"));
+			Assert.Equal("low", File.ReadAllText(Folder + "out/data/sub/low.txt"));
 		}
 
 		[Fact]

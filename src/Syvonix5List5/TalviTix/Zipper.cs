@@ -89,7 +89,7 @@ namespace ElneFen
 				m_MyLastException = new Exception("Cannot found the directory");
 				return false;
 			}
-			m_strRootDirectory = dir.Parent.FullName + "\\";
+			m_strRootDirectory = dir.Parent.FullName + System.IO.Path.DirectorySeparatorChar;
 			AddDirectoryToZip(Path);
 			return Zip();
 		}
