@@ -94,7 +94,7 @@ namespace System.Data.OleDb
 
 		public IDbTransaction BeginTransaction()
 		{
-			throw new NotSupportedException();
+			return m_oConnection.BeginTransaction();
 		}
 
 		public IDbTransaction BeginTransaction(IsolationLevel il)
@@ -136,11 +136,11 @@ namespace System.Data.OleDb
 		}
 
 		/// <summary>
-		/// Runs a statement that returns no rows
+		/// Runs a statement that returns no rows, within the transaction the command is given, if any
 		/// </summary>
-		internal int Execute(string Sql)
+		internal int Execute(string Sql, IDbTransaction Transaction = null)
 		{
-			using (SqliteCommand Command = new SqliteCommand(Translate(Sql), m_oConnection))
+			using (SqliteCommand Command = new SqliteCommand(Translate(Sql), m_oConnection, (SqliteTransaction)Transaction))
 				return Command.ExecuteNonQuery();
 		}
 
@@ -229,6 +229,9 @@ namespace System.Data.OleDb
 		/// </summary>
 		private static string Translate(string Sql)
 		{
+			// the connection's last counter value
+			Sql = Regex.Replace(Sql, @"@@IDENTITY", "last_insert_rowid()", RegexOptions.IgnoreCase);
+
 			// Jet's counter column
 			Sql = Regex.Replace(Sql, @"(\[[^\]]+\])\s+AUTOINCREMENT", "$1 INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase);
 
@@ -316,7 +319,7 @@ namespace System.Data.OleDb
 
 		public int ExecuteNonQuery()
 		{
-			return ((OleDbConnection)m_oConnection).Execute(m_strCommandText);
+			return ((OleDbConnection)m_oConnection).Execute(m_strCommandText, Transaction);
 		}
 
 		public IDataReader ExecuteReader()

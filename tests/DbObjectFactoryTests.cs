@@ -30,6 +30,7 @@ namespace ElneFen.Tests
 		{
 			IDbDatabase Database = DbObjectFactory.GetDatabaseStructure();
 			Database.Add(GetPeople());
+			Database["People"].Fields["Notes"].Nullable = true;
 			Database.Add(DbObjectFactory.GetTable("Calls"));
 			XmlDocument Document = new XmlDocument();
 			Document.LoadXml(Database.ToXml());
@@ -49,6 +50,22 @@ namespace ElneFen.Tests
 			Assert.Equal("PRIMARYKEY", Fields["Id"].IndexName);
 			Assert.False(Fields["Name"].IsAutoIncrement);
 			Assert.Equal(string.Empty, Fields["Name"].IndexName);
+			Assert.True(Fields["Notes"].Nullable);
+			Assert.False(Fields["Name"].Nullable);
+		}
+
+		[Fact]
+		public void CreateDatabaseMakesEveryIndexOfATable()
+		{
+			string FileName = Files.NewFolder() + "people.mdb";
+			IDbDatabase Database = DbObjectFactory.GetDatabaseStructure();
+			Database.Add(GetPeople());
+			Database["People"].Fields["Name"].IndexName = "NAMES";
+
+			Assert.True(Database.CreateDatabase(FileName), "" + Database.LastException);
+
+			// an index of that name is there already
+			Assert.False(QueryFactory.GetQuery(Files.Cs(FileName)).Execute("CREATE INDEX [NAMES] ON [People](Notes)"));
 		}
 
 		[Fact]

@@ -42,7 +42,7 @@ namespace ElneFen.Tests
 		}
 
 		[Fact]
-		public void ATransactionRunsEachQueryAndStopsAtAFailingOne()
+		public void ATransactionRunsEveryQueryOrNoneWhenOneFails()
 		{
 			Query Query = MakeDatabase(Files.NewFolder() + "people.mdb");
 			QueryTransaction Transaction = new QueryTransaction();
@@ -53,9 +53,15 @@ namespace ElneFen.Tests
 			Assert.False(Query.Execute(Transaction));
 
 			Assert.Equal("INSERT INTO [Nobody]([Name]) VALUES ('Bob')", Query.LastException.Data["query"]);
+			Assert.False(Query.GetReader("SELECT * FROM People").Read());
+
+			Transaction.RemoveAt(1);
+			Assert.True(Query.Execute(Transaction), "" + Query.LastException);
 			IDataReader Reader = Query.GetReader("SELECT * FROM People");
 			Assert.True(Reader.Read());
 			Assert.Equal(new object[] { 1, "Ann", 2.5, true }, new object[] { Reader["Id"], Reader["Name"], Reader["Score"], Reader["Active"] });
+			Assert.True(Reader.Read());
+			Assert.Equal("Cid", Reader["Name"]);
 			Assert.False(Reader.Read());
 		}
 

@@ -22,11 +22,11 @@ namespace ElneFen.SyvonixDAL
 		static public string DoBackup(string FileName, string BackupFolder)
 		{
 			FileInfo f = new FileInfo(FileName);
-			string strFile = BackupFolder + f.Name.Replace(f.Extension, string.Empty) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + f.Extension;
+			string strFile = BackupFolder + Path.GetFileNameWithoutExtension(f.Name) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + f.Extension;
 			
 			if (DbFile.CompactDatabase(FileName, strFile))
 			{
-				Zipper z = new Zipper(strFile.Replace(f.Extension, ".zip"), strFile);
+				Zipper z = new Zipper(Path.ChangeExtension(strFile, ".zip"), strFile);
 				if (z.Zip())
 				{
 					File.Delete(strFile);
@@ -53,13 +53,14 @@ namespace ElneFen.SyvonixDAL
 			}
 
 			// Check if not use
-			FileInfo fldb = new FileInfo(f.FullName.Replace(f.Extension, ".ldb"));
+			FileInfo fldb = new FileInfo(Path.ChangeExtension(f.FullName, ".ldb"));
 			if (fldb.Exists)
 			{
 				s_LastException = new Exception("The database is lock");
 				return false;
 			}
 
+			Object oCompactRepair = null;
 			try
 			{
 				string strTemp = (DestFile == string.Empty) ? DbFile.GenerateFileName(f.DirectoryName, ".mdb") : DestFile;
@@ -70,7 +71,7 @@ namespace ElneFen.SyvonixDAL
 				Type tJetEngine = typeof(JRO.JetEngine);
 
 				// Create instance of the JetEngine
-				Object oCompactRepair = Activator.CreateInstance(tJetEngine);
+				oCompactRepair = Activator.CreateInstance(tJetEngine);
 
 				// Invoke-Call CompactDatabase Function passing in
 				//      oParams param as ByRef.
@@ -93,6 +94,8 @@ namespace ElneFen.SyvonixDAL
 			}
 			catch (Exception ex)
 			{
+				if (oCompactRepair != null)
+					Marshal.ReleaseComObject(oCompactRepair);
 				s_LastException = ex;
 				return false;
 			}
@@ -100,7 +103,7 @@ namespace ElneFen.SyvonixDAL
 	
 		static public string GenerateFileName(string DirectoryPath, string FileExt)
 		{
-			string str = "{0}tmp{1}." + FileExt.Replace(".", "");
+			string str = "{0}" + Path.DirectorySeparatorChar + "tmp{1}." + FileExt.Replace(".", "");
 			Random ra = new Random();
 			int x = ra.Next(5000, 100000);
 			string strFile = string.Format(str, DirectoryPath, x.ToString());

@@ -90,6 +90,7 @@ namespace ElneFen.SyvonixDAL
 			}
 			catch(Exception)
 			{
+				System.Runtime.InteropServices.Marshal.ReleaseComObject(cat);
 				return false;
 			}
 			cat = null;
@@ -436,7 +437,7 @@ namespace ElneFen.SyvonixDAL
 		/// <param name="SQLQuery">Insert query</param>
 		/// <param name="Value">EXID of the current insert</param>
 		/// <param name="TableName">Insertion table</param>
-		/// <param name="FieldName">The ID column from which to fetch</param>
+		/// <param name="FieldName">The ID column (the new ID is the connection's last identity)</param>
 		/// <returns></returns>
 		public bool Execute(string SQLQuery, ref int Value, string TableName, string FieldName)
 		{
@@ -444,14 +445,15 @@ namespace ElneFen.SyvonixDAL
 				return false;
 			
 			IDbCommand oCmd = this.GetCommand(SQLQuery);
+			IDataReader reader = null;
 
 			try
 			{
 				oCmd.ExecuteNonQuery();
 
-				string strGetNewKey = "SELECT max(" + FieldName + ") AS NewID FROM [" + TableName + "];";
+				string strGetNewKey = "SELECT @@IDENTITY AS NewID;";
 
-				IDataReader reader = this.GetReader(strGetNewKey);
+				reader = this.GetReader(strGetNewKey);
 				reader.Read();
 				Value = Convert.ToInt32(reader["NewID"].ToString());
 				reader.Close();
@@ -460,13 +462,15 @@ namespace ElneFen.SyvonixDAL
 			}
 			catch (Exception e)
 			{
+				if (reader != null)
+					reader.Close();
 				m_oException = e;
 				return false;
 			}
 		}
 
 		/// <summary>
-		/// To execute a sreies of SQL command
+		/// To execute a sreies of SQL command, all or none
 		/// </summary>
 		/// <param name="Transaction">queries list</param>
 		/// <returns></returns>
@@ -476,20 +480,25 @@ namespace ElneFen.SyvonixDAL
 				return false;
 
 			IDbCommand oCmd = this.GetCommand();
+			IDbTransaction oTransaction = null;
 
 			string strCmd = string.Empty;
 			try
 			{
+				oTransaction = oCmd.Transaction = m_oDbConnection.BeginTransaction();
 				for (int i = 0; i < Transaction.Count; i++)
 				{
 					strCmd = Transaction[i];
 					oCmd.CommandText = strCmd;
 					oCmd.ExecuteNonQuery();
 				}
+				oTransaction.Commit();
 				return true;
 			}
 			catch (Exception e)
 			{
+				if (oTransaction != null)
+					oTransaction.Rollback();
 				m_oException = e;
 				m_oException.Data.Add("query", strCmd);
 				return false;
@@ -541,7 +550,7 @@ namespace ElneFen.SyvonixDAL
 				if (m_nConnectionType == QueryFactory.eConnectionType.OLEDbConnection)
 					oDT = ((OleDbConnection)m_oDbConnection).GetOleDbSchemaTable(System.Data.OleDb.OleDbSchemaGuid.Tables, new object[] { null, null, null, null });
 				else if (m_nConnectionType == QueryFactory.eConnectionType.SqlConnection)
-					oDT = ((SqlConnection)m_oDbConnection).GetSchema();
+					oDT = ((SqlConnection)m_oDbConnection).GetSchema("Tables");
 
 				string strTables = string.Empty;
 
@@ -553,7 +562,7 @@ namespace ElneFen.SyvonixDAL
 					strTables += row["TABLE_NAME"].ToString();
 				}
 
-				return strTables.Split(new char[] { ';' });
+				return strTables.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 			}
 			catch (Exception ex)
 			{
@@ -779,6 +788,7 @@ namespace ElneFen.SyvonixDAL
 			}
 			catch (Exception e)
 			{
+				cnx.Close();
 				m_oException = e;
 				return false;
 			}
@@ -793,6 +803,7 @@ namespace ElneFen.SyvonixDAL
 				catch (Exception e)
 				{
 					cat.Tables.Refresh();
+					cnx.Close();
 					m_oException = e;
 					return false;
 				}

@@ -223,8 +223,7 @@ namespace ElneFen.SyvonixDAL
                         return false;
                     }
 
-                    string Query = ((IDbTable)e.Current).GetCreateIndexQuery();
-                    if (Query != string.Empty)
+                    foreach (string Query in ((IDbTable)e.Current).GetCreateIndexQuery().Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         if (!qr.Execute(Query))
                         {
@@ -315,18 +314,22 @@ namespace ElneFen.SyvonixDAL
                 return string.Format("CREATE TABLE [{0}]({1});", _strTableName, Fields.ToString());
             }
 
+            /// <summary>
+            /// one CREATE INDEX a field that has an index name, separated by ";"
+            /// </summary>
             public string GetCreateIndexQuery()
             {
+                StringBuilder Queries = new StringBuilder();
                 IEnumerator<IDbField> e = _Fields.GetEnumerator();
                 while (e.MoveNext())
                 {
                     if (((IDbField)e.Current).IndexName != string.Empty)
                     {
-                        return string.Format("CREATE INDEX [{0}] ON [{1}]({2})",
-                            ((IDbField)e.Current).IndexName, _strTableName, ((IDbField)e.Current).Name);
+                        Queries.Append((Queries.Length == 0 ? "" : ";") + string.Format("CREATE INDEX [{0}] ON [{1}]({2})",
+                            ((IDbField)e.Current).IndexName, _strTableName, ((IDbField)e.Current).Name));
                     }
                 }
-                return string.Empty;
+                return Queries.ToString();
             }
             
             public string GetDropQuery()
@@ -343,7 +346,7 @@ namespace ElneFen.SyvonixDAL
             {
                 StringBuilder Xml = new StringBuilder();
                 Xml.Append("<" + XML_ROOT);
-                Xml.AppendFormat(" {0}=\"{1}\"", XML_NAME, _strTableName);
+                Xml.AppendFormat(" {0}=\"{1}\"", XML_NAME, XmlHelper.CleanAttribute(_strTableName));
                 Xml.Append(">");
                 Xml.Append(_Fields.ToXml());
                 Xml.Append("</" + XML_ROOT + ">");
@@ -417,6 +420,7 @@ namespace ElneFen.SyvonixDAL
             private const string XML_TYPE = "Type";
             private const string XML_AUTO_INCREMENT = "AutoIncrement";
             private const string XML_INDEX_NAME = "IndexName";
+            private const string XML_NULLABLE = "Nullable";
 
             object m_oValue;
             eFieldType m_nType;
@@ -461,6 +465,11 @@ namespace ElneFen.SyvonixDAL
                 if (Attrs[XML_INDEX_NAME] != null)
                 {
                     m_strIndexName = Attrs[XML_INDEX_NAME].Value;
+                }
+
+                if (Attrs[XML_NULLABLE] != null)
+                {
+                    m_isNullable = Convertor.ToBoolean(Attrs[XML_NULLABLE].Value);
                 }
             }
 
@@ -640,7 +649,7 @@ namespace ElneFen.SyvonixDAL
             {
                 StringBuilder Xml = new StringBuilder();
                 Xml.Append("<" + XML_ROOT);
-                Xml.AppendFormat(" {0}=\"{1}\"", XML_NAME, m_strName);
+                Xml.AppendFormat(" {0}=\"{1}\"", XML_NAME, XmlHelper.CleanAttribute(m_strName));
                 Xml.AppendFormat(" {0}=\"{1}\"", XML_TYPE, ((int)m_nType).ToString());
                 if (m_isAutoIncrement)
                 {
@@ -648,7 +657,11 @@ namespace ElneFen.SyvonixDAL
                 }
                 if (m_strIndexName.Length != 0)
                 {
-                    Xml.AppendFormat(" {0}=\"{1}\"", XML_INDEX_NAME, m_strIndexName);
+                    Xml.AppendFormat(" {0}=\"{1}\"", XML_INDEX_NAME, XmlHelper.CleanAttribute(m_strIndexName));
+                }
+                if (m_isNullable)
+                {
+                    Xml.AppendFormat(" {0}=\"{1}\"", XML_NULLABLE, 1);
                 }
                 Xml.Append("/>");
                 return Xml.ToString();
