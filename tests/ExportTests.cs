@@ -24,10 +24,11 @@ namespace ElneFen.Tests
 		{
 			string Folder = Files.NewFolder();
 			ISyvonixList List = Lists.Make(Folder);
+			Lists.Execute(List, "UPDATE AskListe SET Name='Zoé' WHERE AskInterview=3");
 
 			Assert.True(List.Export(Folder + "people.csv", GetFields(), SELECT_ALL, COUNT_ALL, false, false), "" + List.LastException);
 
-			Assert.Equal(new[] { "AskTelephone,Name,Age,AskPriority,AskQuotaReached", "\"0612345678\",\"Ann\",30,1,False", "\"0698765432\",\"Bob\",41,1,False", "\"0611111111\",\"Cid\",30,1,False" },
+			Assert.Equal(new[] { "AskTelephone,Name,Age,AskPriority,AskQuotaReached", "\"0612345678\",\"Ann\",30,1,False", "\"0698765432\",\"Bob\",41,1,False", "\"0611111111\",\"Zoé\",30,1,False" },
 				File.ReadAllLines(Folder + "people.csv"));
 		}
 

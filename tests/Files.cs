@@ -40,6 +40,24 @@ namespace ElneFen.Tests
 			File.Delete(Beside(Name));
 		}
 
+		/// <summary>
+		/// Runs a call in a domain of its own, where the states and translations files are read anew,
+		/// and gives what it left under "result"
+		/// </summary>
+		public static string InNewDomain(CrossAppDomainDelegate Call)
+		{
+			AppDomain Domain = AppDomain.CreateDomain("test", null, AppDomain.CurrentDomain.SetupInformation);
+			try
+			{
+				Domain.DoCallBack(Call);
+				return (string)Domain.GetData("result");
+			}
+			finally
+			{
+				AppDomain.Unload(Domain);
+			}
+		}
+
 		public static string Cs(string FileName)
 		{
 			return string.Format(ElneFen.SyvonixDAL.Query.ACCESS_CNX, FileName);

@@ -82,16 +82,7 @@ namespace ElneFen.Tests
 		/// </summary>
 		private static string[] LoadStatesInNewDomain()
 		{
-			AppDomain Domain = AppDomain.CreateDomain("states", null, AppDomain.CurrentDomain.SetupInformation);
-			try
-			{
-				Domain.DoCallBack(LoadStates);
-				return ((string)Domain.GetData("states")).Split(';');
-			}
-			finally
-			{
-				AppDomain.Unload(Domain);
-			}
+			return Files.InNewDomain(LoadStates).Split(';');
 		}
 
 		private static void LoadStates()
@@ -99,7 +90,7 @@ namespace ElneFen.Tests
 			string Loaded = string.Empty;
 			foreach (ICallStateItem State in ListFactory.GetStates())
 				Loaded += ((Loaded == string.Empty) ? "" : ";") + (int)State.Type + ":" + State.StateCode + ":" + State.Name;
-			AppDomain.CurrentDomain.SetData("states", Loaded);
+			AppDomain.CurrentDomain.SetData("result", Loaded);
 		}
 	}
 }

@@ -67,12 +67,12 @@ namespace ElneFen.Tests
 			string Other = Folder + "other.mdb";
 			Query Input = Files.NewDatabase(Other);
 			Input.Execute("CREATE TABLE [Contacts]([FullName] TEXT(50), [Tel] TEXT(20))");
-			Input.Execute("INSERT INTO [Contacts] VALUES ('Dan', '0622222222')");
+			Input.Execute("INSERT INTO [Contacts] VALUES ('Dan', '622222222')");
 			Hashtable Links = new Hashtable();
 			Links.Add("Name", "FullName");
 			Links.Add(ListFactory.FIELD_TELEPHONE, "Tel");
 
-			Assert.True(List.MergeList(Files.Cs(Other), "Contacts", Links, false), "" + List.LastException);
+			Assert.True(List.MergeList(Files.Cs(Other), "Contacts", Links, true), "" + List.LastException);
 
 			Assert.Equal("Ann,Bob,Cid,Dan", Lists.Column(List, "Name"));
 			Assert.Equal("0612345678,0698765432,0611111111,0622222222", Lists.Column(List, ListFactory.FIELD_TELEPHONE));
@@ -187,6 +187,19 @@ namespace ElneFen.Tests
 			Assert.Equal(2, SubStates.Count);
 			Assert.Equal(new[] { 1, 1, 2, 1 }, new[] { SubStates[0].SubStateCode, SubStates[0].ReportCount, SubStates[1].SubStateCode, SubStates[1].ReportCount });
 			Assert.Null(Report[3].GetSubStates());
+		}
+
+		[Fact]
+		public void TheReportGivesAResultOutsideTheStatesUnderItsCode()
+		{
+			ISyvonixList List = Lists.Make(Files.NewFolder());
+			Lists.Execute(List, "UPDATE AskListe SET AskLastTelephonyResult=99, AskLastWebResult=1099");
+
+			ICallStates Report = List.GetReport();
+
+			Assert.Equal(2, Report.Count);
+			Assert.Equal(new object[] { eStateType.Telephony, 99, "99", 3 }, new object[] { Report[0].Type, Report[0].StateCode, Report[0].Name, Report[0].ReportCount });
+			Assert.Equal(new object[] { eStateType.Web, 1099, "1099", 3 }, new object[] { Report[1].Type, Report[1].StateCode, Report[1].Name, Report[1].ReportCount });
 		}
 
 		[Fact]

@@ -14,6 +14,13 @@ namespace ElneFen.Tests
 				"<lister><form name=\"frmList\" text=\"Liste\">" +
 				"<control name=\"btnSave\" text=\"Enregistrer\"/><control name=\"lblCount\" text=\"Nombre\"/><control name=\"sb\" text=\"Barre\"/>" +
 				"</form></lister>");
+
+			// the translations are read once a process: in a domain of their own
+			Assert.Equal("Liste,Enregistrer,Nombre,Bar", Files.InNewDomain(TranslateForm));
+		}
+
+		private static void TranslateForm()
+		{
 			Form Form = new Form { Name = "frmList", Text = "List" };
 			Button Save = new Button { Name = "btnSave", Text = "Save" };
 			Panel Panel = new Panel { Name = "pnl" };
@@ -24,10 +31,7 @@ namespace ElneFen.Tests
 
 			Translations.TranslateForm(Form);
 
-			Assert.Equal("Liste", Form.Text);
-			Assert.Equal("Enregistrer", Save.Text);
-			Assert.Equal("Nombre", Count.Text);
-			Assert.Equal("Bar", Bar.Text);
+			System.AppDomain.CurrentDomain.SetData("result", string.Join(",", Form.Text, Save.Text, Count.Text, Bar.Text));
 			Form.Dispose();
 		}
 

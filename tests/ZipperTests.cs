@@ -20,6 +20,36 @@ namespace ElneFen.Tests
 		}
 
 		[Fact]
+		public void ZipsAFileThatIsOpenForReading()
+		{
+			string Folder = Files.NewFolder();
+			File.WriteAllText(Folder + "a.txt", "first file");
+
+			using (new FileStream(Folder + "a.txt", FileMode.Open, FileAccess.Read, FileShare.Read))
+				Assert.True(new Zipper(Folder + "a.zip", Folder + "a.txt").Zip());
+
+			Assert.True(new Zipper(Folder + "a.zip").UnZip(Folder + "out/"));
+			Assert.Equal("first file", File.ReadAllText(Folder + "out/a.txt"));
+		}
+
+		[Fact]
+		public void UnzipOfATruncatedArchiveFails()
+		{
+			string Folder = Files.NewFolder();
+			File.WriteAllText(Folder + "a.txt", "first file");
+			File.WriteAllText(Folder + "b.txt", "second file");
+			Assert.True(new Zipper(Folder + "both.zip", new string[] { Folder + "a.txt", Folder + "b.txt" }).Zip());
+			byte[] Bytes = File.ReadAllBytes(Folder + "both.zip");
+			int Second = System.Text.Encoding.ASCII.GetString(Bytes).IndexOf("b.txt") - 30;
+			System.Array.Resize(ref Bytes, Second + 10);
+			File.WriteAllBytes(Folder + "both.zip", Bytes);
+
+			Zipper z = new Zipper(Folder + "both.zip");
+			Assert.False(z.UnZip(Folder + "out/"));
+			Assert.NotNull(z.LastException);
+		}
+
+		[Fact]
 		public void ZipsADirectoryWithItsSubfolders()
 		{
 			string Folder = Files.NewFolder();

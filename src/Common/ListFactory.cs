@@ -617,7 +617,8 @@ namespace ElneFen
 				}
 
 				FireEvent("Adding new records...");				
-				if(!FillData(TableName, string.Empty, string.Empty, ColumnLinks, PrefixWithZero))
+				string TelephoneColumn=(ColumnLinks!=null && ColumnLinks.ContainsKey(ListFactory.FIELD_TELEPHONE)) ? ColumnLinks[ListFactory.FIELD_TELEPHONE].ToString() : string.Empty;
+				if(!FillData(TableName, TelephoneColumn, string.Empty, ColumnLinks, PrefixWithZero))
 				{
 					return false;
 				}
@@ -663,9 +664,9 @@ namespace ElneFen
 					
 					_CountReader.Close();
 				}
-				catch
+				catch(Exception ex)
 				{
-					_LastException=new Exception("Cannot determines the count of records to export.\r\n" + _InputQuery.LastException.Message);
+					_LastException=new Exception("Cannot determines the count of records to export.\r\n" + ex.Message);
 					return false;
 				}
 
@@ -905,6 +906,7 @@ namespace ElneFen
 				{
 					Transaction.Add(string.Format("DELETE FROM {0} WHERE [{1}]={2}", ListFactory.LIST_TABLE_NAME, ListFactory.FIELD_LIST_ID, Reader[ListFactory.FIELD_LIST_ID]));
 				}
+				Reader.Close();
 
 				if (!_InputQuery.Execute(Transaction))
 				{
@@ -1252,7 +1254,7 @@ namespace ElneFen
 							_SyvonixFields=ListFactory.GetDefaultAskList().Fields;
 
 						FireEvent("Initialize the fields to export...");
-						string FileName=_strFileName.Replace(".lst", " (Converted).lst");
+						string FileName=Path.ChangeExtension(_strFileName, null) + " (Converted).lst";
 						ArrayList FieldsName=new ArrayList();
 						foreach(IDbField f in _Db[LIST_TABLE_NAME].Fields)
 						{
@@ -1487,6 +1489,8 @@ namespace ElneFen
 				IDbFieldCollection Fields=_Db[LIST_TABLE_NAME].Fields;
 				if (!FillData(OutputQuery, ResultReader, TelephoneColumn, EmailColumn, RecordCount, Fields, ColumnLinks, PrefixWithZero))
 				{
+					QueryFactory.RemoveCacheQuery(_InputQuery.ConnectionString);
+					QueryFactory.RemoveCacheQuery(OutputQuery.ConnectionString);
 					return false;
 				}
 
@@ -1523,7 +1527,7 @@ namespace ElneFen
 					if(TelephoneColumn!=String.Empty)
 					{
 						string _strPhone=Reader[TelephoneColumn].ToString();
-						if(PrefixWithZero && !_strPhone.StartsWith("0"))
+						if(PrefixWithZero && _strPhone!=String.Empty && !_strPhone.StartsWith("0"))
 						{
 							_strPhone=_strPhone.Insert(0, "0");
 						}
@@ -1539,6 +1543,7 @@ namespace ElneFen
 					if(!Output.Execute(InsertQuery))
 					{
 						_LastException=Output.LastException;
+						Reader.Close();
 						return false;
 					}
 				}
@@ -1671,6 +1676,8 @@ namespace ElneFen
 					if(!OutputQuery.Execute(ImportQuery))
 					{
 						_LastException=OutputQuery.LastException;
+						Reader.Close();
+						OutputQuery.Dispose();
 						return false;
 					}
 					Index++;
@@ -1791,6 +1798,7 @@ namespace ElneFen
 				Query OutputQuery=QueryFactory.GetQuery(ConnectionString);
 				if (!FillData(OutputQuery, ListReader, ListFactory.FIELD_TELEPHONE, ListFactory.FIELD_EMAIL, RecordCount, c, FieldsNameLink, PrefixWithZero))
 				{
+					QueryFactory.RemoveCacheQuery(OutputQuery.ConnectionString);
 					return false;
 				}
 
@@ -1831,7 +1839,11 @@ namespace ElneFen
 						if (_schema.ContainsKey(_record[i].Name))
 							_record[i].Value=Reader[_record[i].Name];
 					}
-					Output.Execute(Query.GetInsertQuery(ListFactory.TEMPORARY_CALL_TABLE_NAME, _record));
+					if(!Output.Execute(Query.GetInsertQuery(ListFactory.TEMPORARY_CALL_TABLE_NAME, _record)))
+					{
+						_LastException=Output.LastException;
+						return false;
+					}
 					_nIndex+=1;
 					FireEvent(CalculatePercentage(_nIndex, RecordCount), string.Format("Add temporary calls ({0}/{1})", _nIndex, RecordCount));
 				}
@@ -1856,7 +1868,11 @@ namespace ElneFen
 					{
 						_record[i].Value=_tempReader[_record[i].Name];
 					}
-					Output.Execute(Query.GetInsertQuery(ListFactory.CALL_TABLE_NAME, _record));
+					if(!Output.Execute(Query.GetInsertQuery(ListFactory.CALL_TABLE_NAME, _record)))
+					{
+						_LastException=Output.LastException;
+						return false;
+					}
 					_nIndex+=1;
 					FireEvent(CalculatePercentage(_nIndex, RecordCount), string.Format("Add calls ({0}/{1})", _nIndex, RecordCount));
 				}
@@ -1884,7 +1900,7 @@ namespace ElneFen
 			private bool ExportToCSV(string FileName, ArrayList FieldsName, IDataReader Reader, int RecordCount)
 			{
 				FireEvent("Write export file...");
-				StreamWriter Writer=new StreamWriter(FileName, false, System.Text.Encoding.ASCII);
+				StreamWriter Writer=new StreamWriter(FileName, false, System.Text.Encoding.UTF8);
 				string HeaderRow=string.Empty;
 				FireEvent("Write header row...");
 				for(int i=0 ; i<FieldsName.Count ; i++)
@@ -1929,7 +1945,7 @@ namespace ElneFen
 									break;
 								case eFieldType.TEXT : 
 								case eFieldType.MEMO :
-									RowValues+="\"" + Reader[FieldsName[j].ToString()].ToString()+ "\"";
+									RowValues+="\"" + Reader[FieldsName[j].ToString()].ToString().Replace("\"", "\"\"")+ "\"";
 									break;
 							}
 						}
@@ -2248,7 +2264,7 @@ namespace ElneFen
 					_strXml.Append("<" + XML_STATE + " ");
 					_strXml.Append(XML_ATT_ID + "=\"" + csi.StateCode.ToString() + "\" ");
 					_strXml.Append(XML_ATT_TYPE + "=\"" + ((int)csi.Type).ToString() + "\" ");
-					_strXml.Append(XML_ATT_NAME + "=\"" + csi.Name + "\" ");
+					_strXml.Append(XML_ATT_NAME + "=\"" + XmlHelper.CleanAttribute(csi.Name) + "\" ");
 					_strXml.Append(@"/>");
 				}
 				_strXml.Append("</" + XML_ROOT + ">");
@@ -2289,6 +2305,8 @@ namespace ElneFen
 						else
 						{
 							csi=(ICallStateItem)Infos[Reader[ListFactory.FIELD_LAST_TELEPHONY_RESULT]];
+							if (csi==null)
+								csi=new CallStateItem((int)Reader[ListFactory.FIELD_LAST_TELEPHONY_RESULT], eStateType.Telephony, Reader[ListFactory.FIELD_LAST_TELEPHONY_RESULT].ToString());
 						}
 						Add(new CallStateItem(csi.StateCode, eStateType.Telephony, csi.Name, (int)Reader["CountOfStateTel"], _MyQuery));
 					}
@@ -2313,6 +2331,8 @@ namespace ElneFen
 						else
 						{
 							csi=(ICallStateItem)Infos[Reader[ListFactory.FIELD_LAST_WEB_RESULT]];
+							if (csi==null)
+								csi=new CallStateItem((int)Reader[ListFactory.FIELD_LAST_WEB_RESULT], eStateType.Web, Reader[ListFactory.FIELD_LAST_WEB_RESULT].ToString());
 						}
 						Add(new CallStateItem(csi.StateCode, eStateType.Web, csi.Name, (int)Reader["CountOfStateWeb"], _MyQuery));
 					}

@@ -25,8 +25,6 @@ namespace ElneFen
 			{
 				writeEventInLogFile(exp.Message + "\r\n" + exp.StackTrace);
 			}
-
-			writeEventInLogFile(Message);
 		}
 
 		private static void writeEvent(string Source, string Message, EventLogEntryType Type)

@@ -311,6 +311,8 @@ namespace ElneFen
 
 		public static string t(string Key)
 		{
+			// the translation file's captions, if any, are read first
+			GetTranslation();
 			return Captions.GetCaption(Key);
 		}
 

@@ -66,7 +66,7 @@ namespace ElneFen
 					ZipStream.PutNextEntry(entry);
 					if (File.Exists(strFilePath))
 					{
-						fileStream = new FileStream(strFilePath, FileMode.Open);
+						fileStream = File.OpenRead(strFilePath);
 						nSize = (int)fileStream.Length;
 						buffer = new byte[nSize];
 						fileStream.Read(buffer, 0, nSize);
@@ -152,6 +152,7 @@ namespace ElneFen
 				return false;
 			}
 			FileStream streamWriter = null;
+			bool bComplete = true;
 			FileStream FileStreamIn = new FileStream(m_strZipFile, FileMode.Open, FileAccess.Read);
 			ZipInputStream InputStream = new ZipInputStream(FileStreamIn);
 			ZipEntry theEntry = InputStream.GetNextEntry();
@@ -192,11 +193,12 @@ namespace ElneFen
 				{
 					m_MyLastException = ex;
 					theEntry = null;
+					bComplete = false;
 				}
 			}
 			if (InputStream != null) { InputStream.Close(); }
 			if (FileStreamIn != null) { FileStreamIn.Close(); }
-			return true;
+			return bComplete;
 		}
 		private static bool IsInsideDirectory(string baseFullPath, string targetPath)
 		{
