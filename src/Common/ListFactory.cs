@@ -225,8 +225,8 @@ namespace ElneFen
 		{
 			IDbDatabase Database=null;
 			string Path=AppDomain.CurrentDomain.BaseDirectory+"\\"+STRUCTURE_XML_FILE_NAME;
-			bool _CreateFile=File.Exists(Path);
-			if(_CreateFile)
+			bool FileExists=File.Exists(Path);
+			if(FileExists)
 			{
 				XmlDocument document=new XmlDocument();
 				document.XmlResolver=null;
@@ -240,7 +240,7 @@ namespace ElneFen
 			}
 			IDbDatabase Output=GetDefaultListStructure();
 			IDbDatabase Merged=MergeDatabases(Output, Database);
-			if (!_CreateFile)
+			if (!FileExists)
 			{
 				try
 				{
@@ -1029,8 +1029,8 @@ namespace ElneFen
 				Record.RemoveAt(ListFactory.FIELD_TELEPHONY_WORKING_PRIORITY);
 				Record.RemoveAt(ListFactory.FIELD_WEB_WORKING_PRIORITY);
 				string _strWhere=" WHERE " + ListFactory.FIELD_LIST_ID + "=" + Record[ListFactory.FIELD_LIST_ID].Value.ToString();
-				string InsertQuery=Query.GetUpdateQuery(ListFactory.LIST_TABLE_NAME, Record, _strWhere);
-				if(!_InputQuery.Execute(InsertQuery))
+				string UpdateQuery=Query.GetUpdateQuery(ListFactory.LIST_TABLE_NAME, Record, _strWhere);
+				if(!_InputQuery.Execute(UpdateQuery))
 				{
 					_LastException=new Exception("Cannot update record.\r\n"+_InputQuery.LastException.Message);
 					return false;
@@ -1061,8 +1061,8 @@ namespace ElneFen
 					Record.RemoveAt(ListFactory.FIELD_TELEPHONY_WORKING_PRIORITY);
 					Record.RemoveAt(ListFactory.FIELD_WEB_WORKING_PRIORITY);
 					string _strWhere=" WHERE " + ListFactory.FIELD_LIST_ID + "=" + Record[ListFactory.FIELD_LIST_ID].Value.ToString();
-					string InsertQuery=Query.GetUpdateQuery(ListFactory.LIST_TABLE_NAME, Record, _strWhere);
-					if(!_InputQuery.Execute(InsertQuery))
+					string UpdateQuery=Query.GetUpdateQuery(ListFactory.LIST_TABLE_NAME, Record, _strWhere);
+					if(!_InputQuery.Execute(UpdateQuery))
 					{
 						_LastException=new Exception("Cannot update the record.\r\n"+_InputQuery.LastException.Message);
 						return false;
@@ -1588,13 +1588,13 @@ namespace ElneFen
 					Sheet.set_Label(1, i+1, FieldsName[i].ToString());
 				}
 				int Index=2;
-				IDbFieldCollection Records=_Db[LIST_TABLE_NAME].Fields;
+				IDbFieldCollection Fields=_Db[LIST_TABLE_NAME].Fields;
 				while(Reader.Read())
 				{
 					FireEvent(CalculatePercentage(Index-1, RecordCount), string.Format("Exporting records ({0}/{1})", Index-1, RecordCount));
 					for(int j=0 ; j<FieldsName.Count ; j++)
 					{
-						IDbField Field=Records[FieldsName[j].ToString()];
+						IDbField Field=Fields[FieldsName[j].ToString()];
 
 						if (Reader[FieldsName[j].ToString()]==System.DBNull.Value)
 							continue;
@@ -1746,16 +1746,16 @@ namespace ElneFen
 				FireEvent("Creates the new output database...");
 
 				IDbFieldCollection from=_Db[LIST_TABLE_NAME].Fields;
-				IDbTable ToDb=DbObjectFactory.GetTable(LIST_TABLE_NAME);
+				IDbTable OutputTable=DbObjectFactory.GetTable(LIST_TABLE_NAME);
 
 				foreach(IDbField f in _SyvonixFields)
 				{
-					ToDb.Fields.Add(f.Clone());					
+					OutputTable.Fields.Add(f.Clone());					
 				}
 
 				foreach(IDbField f in from)
 				{
-					if(FieldsNameLink.ContainsKey(f.Key) && !ToDb.Fields.ContainsKey(f.Key))
+					if(FieldsNameLink.ContainsKey(f.Key) && !OutputTable.Fields.ContainsKey(f.Key))
 					{
 						IDbField Field=f.Clone();
 						if(Field.Name==FIELD_LIST_ID)
@@ -1763,17 +1763,17 @@ namespace ElneFen
 							Field.IsAutoIncrement=true;
 							Field.IndexName="PRIMARYKEY";
 						}
-						ToDb.Fields.Add(Field);
+						OutputTable.Fields.Add(Field);
 					}
 				}
 
 				if(ExportCall)
 				{
-					ToDb.Fields.Add(DbObjectFactory.GetField(FIELD_OLD_ASK_INTERVIEW, eFieldType.LONG));
+					OutputTable.Fields.Add(DbObjectFactory.GetField(FIELD_OLD_ASK_INTERVIEW, eFieldType.LONG));
 				}
 
 				IDbDatabase Output=DbObjectFactory.GetDatabaseStructure();
-				Output.Add(ToDb);
+				Output.Add(OutputTable);
 				Output.Add(ListFactory.GetDefaultAskCall());
 
 				if (ExportCall)
@@ -1793,10 +1793,10 @@ namespace ElneFen
 
 				//Fill the new database
 				FireEvent("Fill data...");
-				IDbFieldCollection c=Output[LIST_TABLE_NAME].Fields;
+				IDbFieldCollection OutputFields=Output[LIST_TABLE_NAME].Fields;
 				string ConnectionString=String.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", FileName);
 				Query OutputQuery=QueryFactory.GetQuery(ConnectionString);
-				if (!FillData(OutputQuery, ListReader, ListFactory.FIELD_TELEPHONE, ListFactory.FIELD_EMAIL, RecordCount, c, FieldsNameLink, PrefixWithZero))
+				if (!FillData(OutputQuery, ListReader, ListFactory.FIELD_TELEPHONE, ListFactory.FIELD_EMAIL, RecordCount, OutputFields, FieldsNameLink, PrefixWithZero))
 				{
 					QueryFactory.RemoveCacheQuery(OutputQuery.ConnectionString);
 					return false;
@@ -2485,7 +2485,7 @@ namespace ElneFen
 				{
 					if(Reader[ListFactory.FIELD_LAST_TELEPHONE_SUB_RESULT]!=DBNull.Value)
 					{
-						Output.Add(new CallSubStatItem((int)Reader[ListFactory.FIELD_LAST_TELEPHONE_SUB_RESULT], (int)Reader["CountOfSub"]));
+						Output.Add(new CallSubStateItem((int)Reader[ListFactory.FIELD_LAST_TELEPHONE_SUB_RESULT], (int)Reader["CountOfSub"]));
 					}
 				}
 
@@ -2516,7 +2516,7 @@ namespace ElneFen
 		/// <summary>
 		/// 
 		/// </summary>
-		private class CallSubStatItem:ICallSubStateItem
+		private class CallSubStateItem:ICallSubStateItem
 		{
 			/// <summary>
 			/// 
@@ -2533,7 +2533,7 @@ namespace ElneFen
 			/// </summary>
 			/// <param name="SubStateCode"></param>
 			/// <param name="ReportCount"></param>
-			public CallSubStatItem(int SubStateCode, int ReportCount)
+			public CallSubStateItem(int SubStateCode, int ReportCount)
 			{
 				_nCode=SubStateCode;
 				_nReportCount=ReportCount;				

@@ -121,12 +121,12 @@ namespace ElneFen
 				if (strPath == String.Empty) { return null; }
 				if (strPath.Replace("\\", String.Empty).Trim() == String.Empty) { return null; }
 				ZipEntry _entry = new ZipEntry(strPath);
-				if (this.IsDiretory(Path)) { return null; }
+				if (this.IsDirectory(Path)) { return null; }
 				return _entry;
 			}
 			else
 			{
-				if (this.IsDiretory(Path))
+				if (this.IsDirectory(Path))
 				{
 					DirectoryInfo dir = new DirectoryInfo(Path);
 					ZipEntry entry = new ZipEntry(dir.Name);
@@ -205,7 +205,7 @@ namespace ElneFen
 			string strFull = Path.GetFullPath(targetPath);
 			return strFull.StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase);
 		}
-		private bool IsDiretory(string Path)
+		private bool IsDirectory(string Path)
 		{
 			if (File.Exists(Path)) { return false; }
 			return (Directory.Exists(Path));

@@ -597,7 +597,7 @@ namespace ElneFen.SyvonixDAL
 					string strFieldName = (string)oDT.Rows[i].ItemArray[oDT.Rows[i].Table.Columns[SCHEMA_TABLE_FIELD_NAME].Ordinal];
 					int nFieldType = (int)oDT.Rows[i].ItemArray[oDT.Rows[i].Table.Columns[SCHEMA_TABLE_FIELD_TYPE].Ordinal];
 					int nFieldFlag = Convert.ToInt32(oDT.Rows[i].ItemArray[oDT.Rows[i].Table.Columns[SCHEMA_TABLE_FIELD_COLUMN_FLAG].Ordinal]);
-					int nOrdinalPostion = Convert.ToInt32(oDT.Rows[i].ItemArray[oDT.Rows[i].Table.Columns[SCHEMA_TABLE_FIELD_ORDINAL].Ordinal]);
+					int nOrdinalPosition = Convert.ToInt32(oDT.Rows[i].ItemArray[oDT.Rows[i].Table.Columns[SCHEMA_TABLE_FIELD_ORDINAL].Ordinal]);
 
 					eFieldType fieldType = eFieldType.LONG;
 					switch (nFieldType)
@@ -622,7 +622,7 @@ namespace ElneFen.SyvonixDAL
 							break;
 					}
 
-					arrFields.Add(nOrdinalPostion, DbObjectFactory.GetField(strFieldName, fieldType));
+					arrFields.Add(nOrdinalPosition, DbObjectFactory.GetField(strFieldName, fieldType));
 				}
 
 				// order the ordinal fields 

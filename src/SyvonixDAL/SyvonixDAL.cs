@@ -164,12 +164,12 @@ namespace ElneFen.SyvonixDAL
                 if (Root.Name != XML_ROOT) return;
                 if (Root.Attributes[XML_VERSION] == null) return;
 
-                XmlNode Fields;
+                XmlNode TableNode;
                 for (int i = 0; i < Root.ChildNodes.Count; i++)
                 {
-                    Fields = Root.ChildNodes[i];
-                    if (Fields.Name != DbTable.XML_ROOT) continue;
-                    this.Add(new DbTable(Fields));
+                    TableNode = Root.ChildNodes[i];
+                    if (TableNode.Name != DbTable.XML_ROOT) continue;
+                    this.Add(new DbTable(TableNode));
                 }
 
             }
