@@ -1560,8 +1560,7 @@ namespace ElneFen
 			/// <returns>The calculate result</returns>
 			private int CalculatePercentage(int Current, int Total)
 			{
-				int Percentage=System.Convert.ToInt32((Current*100)/Total);
-				return Percentage;							
+				return (Current*100)/Total;
 			}
 
 			#region Export
@@ -1778,9 +1777,8 @@ namespace ElneFen
 
 				if (ExportCall)
 				{
-					IDbFieldCollection TempCallField=ListFactory.GetDefaultAskCall().Fields;
 					IDbTable TempCall=DbObjectFactory.GetTable(TEMPORARY_CALL_TABLE_NAME);
-					TempCall.Fields=TempCallField;					
+					TempCall.Fields=ListFactory.GetDefaultAskCall().Fields;					
 					Output.Add(TempCall);
 				}
 
@@ -2279,8 +2277,7 @@ namespace ElneFen
 			private void CreateReport()
 			{
 				Hashtable Infos=new Hashtable();
-				ICallStates _InfoCodes=GetStates();
-				foreach(ICallStateItem csi in _InfoCodes)
+				foreach(ICallStateItem csi in GetStates())
 				{
 					if (!Infos.ContainsKey(csi.StateCode))
 					{

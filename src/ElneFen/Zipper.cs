@@ -71,7 +71,6 @@ namespace ElneFen
 						buffer = new byte[nSize];
 						fileStream.Read(buffer, 0, nSize);
 						fileStream.Close();
-						fileStream.Close();
 						ZipStream.Write(buffer, 0, nSize);
 					}
 				}

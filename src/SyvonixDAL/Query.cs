@@ -519,8 +519,7 @@ namespace ElneFen.SyvonixDAL
 
 			try
 			{
-				IDataReader oReader = oCmd.ExecuteReader(CommandBehavior.Default);
-				return oReader;
+				return oCmd.ExecuteReader(CommandBehavior.Default);
 			}
 			catch (Exception e)
 			{
@@ -662,7 +661,7 @@ namespace ElneFen.SyvonixDAL
 			DataColumnCollection oCols = oDT.Columns;
 
 			for (int i = 0; i < oDT.Rows.Count; i++)
-				arrCol.Add(oDT.Rows[i].ItemArray[oCols["ColumnName"].Ordinal].ToString(), (int)i);
+				arrCol.Add(oDT.Rows[i].ItemArray[oCols["ColumnName"].Ordinal].ToString(), i);
 
 			return arrCol;
 		}
@@ -694,8 +693,7 @@ namespace ElneFen.SyvonixDAL
 				}
 			}
 
-			string strQuery = "INSERT INTO [" + TableName + "] (" + strInsert + ") VALUES ( " + strValueInsert + ")";
-			return strQuery;
+			return "INSERT INTO [" + TableName + "] (" + strInsert + ") VALUES ( " + strValueInsert + ")";
 		}
 
 		/// <summary>

@@ -182,7 +182,7 @@ namespace ElneFen.SyvonixDAL
                 IEnumerator<IDbTable> e = GetEnumerator();
                 while (e.MoveNext())
                 {
-                    Xml.Append(((IDbTable)e.Current).ToXml());
+                    Xml.Append(e.Current.ToXml());
                 }
                 Xml.Append("</" + XML_ROOT + ">");
                 return Xml.ToString();
@@ -212,7 +212,7 @@ namespace ElneFen.SyvonixDAL
 
                 while (e.MoveNext())
                 {
-                    if (!qr.Execute(((IDbTable)e.Current).GetCreateQuery()))
+                    if (!qr.Execute(e.Current.GetCreateQuery()))
                     {
                         _LastException = qr.LastException;
                         try
@@ -223,7 +223,7 @@ namespace ElneFen.SyvonixDAL
                         return false;
                     }
 
-                    foreach (string Query in ((IDbTable)e.Current).GetCreateIndexQuery().Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                    foreach (string Query in e.Current.GetCreateIndexQuery().Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         if (!qr.Execute(Query))
                         {
@@ -323,10 +323,10 @@ namespace ElneFen.SyvonixDAL
                 IEnumerator<IDbField> e = _Fields.GetEnumerator();
                 while (e.MoveNext())
                 {
-                    if (((IDbField)e.Current).IndexName != string.Empty)
+                    if (e.Current.IndexName != string.Empty)
                     {
                         Queries.Append((Queries.Length == 0 ? "" : ";") + string.Format("CREATE INDEX [{0}] ON [{1}]({2})",
-                            ((IDbField)e.Current).IndexName, _strTableName, ((IDbField)e.Current).Name));
+                            e.Current.IndexName, _strTableName, e.Current.Name));
                     }
                 }
                 return Queries.ToString();
