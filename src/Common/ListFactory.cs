@@ -523,7 +523,7 @@ namespace ElneFen
 			public SyvonixList(string FileName)
 			{
 				_strFileName=FileName;				
-				string ConnString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnString=string.Format(Query.ACCESS_CNX, _strFileName);
 				_Db=DbObjectFactory.GetDatabaseStructure(ConnString);
 
 				if (_Db.ContainsKey(ListFactory.LIST_TABLE_NAME))
@@ -644,7 +644,7 @@ namespace ElneFen
 				FireEvent("Establish connection to the list ...");
 
 				//Determines the count of records to export
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return false;
@@ -675,11 +675,11 @@ namespace ElneFen
 				FileInfo Fi=new FileInfo(FileName);
 				switch(Fi.Extension)
 				{
-					case ".xls":
+					case FileExtension.EXCEL:
 						return ExportToExcel(FileName, FieldsName, _exportReader, Count);
-					case ".csv":
+					case FileExtension.CSV:
 						return ExportToCSV(FileName, FieldsName, _exportReader, Count);
-					case ".lst":
+					case FileExtension.LIST:
 						IDataReader _CallReader=null;
 						int CallRecordCount=0;
 						if (AddCallWhenList)
@@ -697,7 +697,7 @@ namespace ElneFen
 							_CallReader=_InputQuery.GetReader(SQLCall);						
 						}
 						return ExportToList(FileName, FieldsName, _exportReader, Count, AddCallWhenList, _CallReader, CallRecordCount, PrefixWithZero);
-					case ".mdb":
+					case FileExtension.ACCESS:
 						return ExportToAccess(FileName, FieldsName, _exportReader, Count);
 					default:
 						_exportReader.Close();
@@ -714,7 +714,7 @@ namespace ElneFen
 			public DataTable GetRecords()
 			{
 				FireEvent("Establish connection to the list ...");
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return null;
@@ -737,7 +737,7 @@ namespace ElneFen
 			public bool AddFields(IDbFieldCollection Fields)
 			{				
 				FireEvent("Establish connection to the list ...");
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return false;
@@ -766,7 +766,7 @@ namespace ElneFen
 			public bool RemoveFields(ArrayList FieldsName)
 			{
 				FireEvent("Establish connection to the list ...");
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return false;
@@ -795,7 +795,7 @@ namespace ElneFen
 			public bool RenameFields(Hashtable FieldsName)
 			{
 				FireEvent("Establish connection to the list ...");
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return false;
@@ -818,7 +818,7 @@ namespace ElneFen
 			public DataTable SearchDuplicates(ArrayList FieldsName)
 			{
 				FireEvent("Establish connection to the list ...");
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return null;
@@ -856,7 +856,7 @@ namespace ElneFen
 			public bool RemoveDuplicates(ArrayList FieldsName, eRemoveDuplicatesRules Rules)
 			{
 				FireEvent("Establish connection to the list ...");
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return false;
@@ -955,7 +955,7 @@ namespace ElneFen
 			public bool AddRecord(IDbFieldCollection Record)
 			{
 				FireEvent("Establish connection to the list ...");
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return false;
@@ -983,7 +983,7 @@ namespace ElneFen
 			public bool AddRecord(ArrayList Records)			
 			{
 				FireEvent("Establish connection to the list ...");
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return false;
@@ -1017,7 +1017,7 @@ namespace ElneFen
 			public bool UpdateRecord(IDbFieldCollection Record)
 			{				
 				FireEvent("Establish connection to the list ...");
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return false;
@@ -1046,7 +1046,7 @@ namespace ElneFen
 			public bool UpdateRecord(ArrayList Records)
 			{
 				FireEvent("Establish connection to the list ...");
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return false;
@@ -1081,7 +1081,7 @@ namespace ElneFen
 			public bool DeleteRecord(int Id)
 			{
 				FireEvent("Establish connection to the list ...");
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return false;
@@ -1103,7 +1103,7 @@ namespace ElneFen
 			public bool DeleteRecord(ArrayList Ids)
 			{
 				FireEvent("Establish connection to the list ...");
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return false;
@@ -1129,7 +1129,7 @@ namespace ElneFen
 			/// <returns></returns>
 			public ICallStates GetReport()
 			{
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 				if(!ConnectToInputDb(ConnectionString))
 				{
 					return null;
@@ -1164,7 +1164,7 @@ namespace ElneFen
 				{
 					//Clean all
 					FireEvent("Establish connection to the list ...");
-					string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+					string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 					if(!ConnectToInputDb(ConnectionString))
 					{
 						return false;
@@ -1243,7 +1243,7 @@ namespace ElneFen
 					{
 						//Make connection to the old list
 						FireEvent("Establish connection to the list ...");
-						string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName);
+						string ConnectionString=string.Format(Query.ACCESS_CNX, _strFileName);
 						if(!ConnectToInputDb(ConnectionString))
 						{
 							return null;
@@ -1467,7 +1467,7 @@ namespace ElneFen
 					return false;
 				}
 					
-				Query OutputQuery=QueryFactory.GetQuery(String.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", _strFileName));
+				Query OutputQuery=QueryFactory.GetQuery(String.Format(Query.ACCESS_CNX, _strFileName));
 				if (OutputQuery==null)
 				{
 					_LastException=new Exception("Cannot connect to the target list file");
@@ -1657,7 +1657,7 @@ namespace ElneFen
 
 				FireEvent("Creating file ...");
 				OutputDb.CreateDatabase(FileName);
-				string ConnectionString=string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", FileName);
+				string ConnectionString=string.Format(Query.ACCESS_CNX, FileName);
 				Query OutputQuery=QueryFactory.GetQuery(ConnectionString);
 
 				int Index=1;
@@ -1792,7 +1792,7 @@ namespace ElneFen
 				//Fill the new database
 				FireEvent("Fill data...");
 				IDbFieldCollection OutputFields=Output[LIST_TABLE_NAME].Fields;
-				string ConnectionString=String.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", FileName);
+				string ConnectionString=String.Format(Query.ACCESS_CNX, FileName);
 				Query OutputQuery=QueryFactory.GetQuery(ConnectionString);
 				if (!FillData(OutputQuery, ListReader, ListFactory.FIELD_TELEPHONE, ListFactory.FIELD_EMAIL, RecordCount, OutputFields, FieldsNameLink, PrefixWithZero))
 				{

@@ -26,7 +26,7 @@ namespace ElneFen.SyvonixDAL
 			
 			if (DbFile.CompactDatabase(FileName, strFile))
 			{
-				Zipper z = new Zipper(Path.ChangeExtension(strFile, ".zip"), strFile);
+				Zipper z = new Zipper(Path.ChangeExtension(strFile, FileExtension.ZIP), strFile);
 				if (z.Zip())
 				{
 					File.Delete(strFile);
@@ -53,7 +53,7 @@ namespace ElneFen.SyvonixDAL
 			}
 
 			// Check if not use
-			FileInfo fldb = new FileInfo(Path.ChangeExtension(f.FullName, ".ldb"));
+			FileInfo fldb = new FileInfo(Path.ChangeExtension(f.FullName, FileExtension.ACCESS_LOCKED));
 			if (fldb.Exists)
 			{
 				s_LastException = new Exception("The database is lock");
@@ -63,7 +63,7 @@ namespace ElneFen.SyvonixDAL
 			Object oCompactRepair = null;
 			try
 			{
-				string strTemp = (DestFile == string.Empty) ? DbFile.GenerateFileName(f.DirectoryName, ".mdb") : DestFile;
+				string strTemp = (DestFile == string.Empty) ? DbFile.GenerateFileName(f.DirectoryName, FileExtension.ACCESS) : DestFile;
 
 				object[] oParams = new object[2] { "Provider=Microsoft.Jet.OLEDB.4.0;" + "Data Source=" + SourceFile + ";" + "Jet OLEDB:Engine Type=5",
 													 "Provider=Microsoft.Jet.OLEDB.4.0;" + "Data Source=" + strTemp + ";" + "Jet OLEDB:Engine Type=5"};

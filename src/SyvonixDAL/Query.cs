@@ -78,7 +78,7 @@ namespace ElneFen.SyvonixDAL
 		static public bool CreateDatabase(string FilePath)
 		{
 			Catalog cat = new Catalog();
-			string strCon = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", FilePath);
+			string strCon = string.Format(Query.ACCESS_CNX, FilePath);
 			try
 			{
 				System.IO.FileInfo file = new System.IO.FileInfo(FilePath);

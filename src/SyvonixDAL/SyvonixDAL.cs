@@ -178,7 +178,7 @@ namespace ElneFen.SyvonixDAL
             {
                 StringBuilder Xml = new StringBuilder();
                 Xml.Append("<" + XML_ROOT);
-                Xml.Append(" " + XML_VERSION + "=\"" + 520.ToString() + "\"" + ">");
+                Xml.Append(" " + XML_VERSION + "=\"" + ((int)ListFactory.eListVersion.LATEST_VERSION).ToString() + "\"" + ">");
                 IEnumerator<IDbTable> e = GetEnumerator();
                 while (e.MoveNext())
                 {
@@ -206,7 +206,7 @@ namespace ElneFen.SyvonixDAL
                     return false;
                 }
 
-                string ConnectionString = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};", FilePath);
+                string ConnectionString = string.Format(Query.ACCESS_CNX, FilePath);
                 Query qr = QueryFactory.GetQuery(ConnectionString);
                 IEnumerator<IDbTable> e = GetEnumerator();
 
